@@ -1,0 +1,12 @@
+namespace AllertaMeteo.Model
+{
+    /// <summary>
+    /// Parallels the cached PrevisioniOggi, PrevisioniDomani and PrevisioniCinque settings.
+    /// </summary>
+    public enum TipoPrevisione
+    {
+        Oggi,
+        Domani,
+        CinqueGiorni
+    }
+}

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+using AllertaMeteo.Helpers;
+using AllertaMeteo.Model;
+using HtmlAgilityPack;
+
+namespace AllertaMeteo.Service
+{
+    public class DataWeb
+    {
+        static string url = "http://www.meteoam.it/avviso_meteorologico_nazionale";
+
+        static string UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; WOW64; Trident/6.0)";
+        public static async void UpdateData()
+        {
+            HttpClient httpClient = new HttpClient();
+            HttpContent content = new StringContent("NomeApp=Allerta Meteo&email=" + Uri.EscapeDataString(Settings.Instance.Email ?? string.Empty), Encoding.UTF8);
+            content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+            var url = "http://notify-service.example/AddApp.aspx";
+            HttpResponseMessage response = await httpClient.PostAsync(url, content);
+            var responseString = await response.Content.ReadAsStringAsync();
+        }
+
+        public static async void RemoveData()
+        {
+            HttpClient httpClient = new HttpClient();
+            HttpContent content = new StringContent("remove=1&email=" + Uri.EscapeDataString(Settings.Instance.Email ?? string.Empty), Encoding.UTF8);
+            content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+            var url = "http://notify-service.example/AddApp.aspx";
+            HttpResponseMessage response = await httpClient.PostAsync(url, content);
+            var responseString = await response.Content.ReadAsStringAsync();
+        }
+
+        public static async Task<Evento> GetAvviso(string id)
+        {
+            Evento local = new Evento();
+            if (id == "0")
+            {
+                return local;
+            }
+            try
+            {
+
+                HttpClient client = new HttpClient();
+                client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
+
+                var response = await client.GetAsync(new Uri("http://www.meteoam.it" + id));
+
+                var dataHtml = await response.Content.ReadAsStringAsync();
+
+                var doc = new HtmlDocument();
+                doc.LoadHtml(dataHtml);
+
+                var content = doc.DocumentNode.Descendants("div")
+                               .FirstOrDefault(node => node.GetAttributeValue("typeof", "") == "sioc:Item foaf:Document");
+
+                if (content == null)
+                {
+                    return local;
+                }
+
+                try
+                {
+                    var title = doc.DocumentNode.Descendants("span")
+                                 .FirstOrDefault(node => node.GetAttributeValue("property", "") == "dc:title");
+
+                    local.NomeEvento = title.Attributes["content"].Value;
+                }
+                catch (Exception)
+                {
+
+                }
+
+                local.Data = content.Descendants("span").FirstOrDefault(node => node.GetAttributeValue("property", "") == "dc:date dc:created").Attributes["content"].Value;
+
+                local.Descrizione = content.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("property", "") == "content:encoded").InnerText.Trim();
+
+                local.DescrizioneHTML = content.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("property", "") == "content:encoded").InnerHtml.Trim();
+
+                local.id = id;
+                return local;
+            }
+            catch (Exception ex)
+            {
+                return local;
+            }
+        }
+
+
+
+        public static async Task<List<Evento>> GetNews()
+        {
+
+            List<Evento> localtions = new List<Evento>();
+            try
+            {
+                HttpClient client = new HttpClient();
+                client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
+
+                var response = await client.GetAsync(new Uri(url));
+
+                var dataHtml = await response.Content.ReadAsStringAsync();
+
+                var doc = new HtmlDocument();
+                doc.LoadHtml(dataHtml);
+                var menus = doc.DocumentNode.Descendants("div")
+                                   .Where(node => node.GetAttributeValue("typeof", "") == "sioc:Item foaf:Document");
+
+                if (menus == null)
+                    return localtions;
+
+                foreach (var menu in menus)
+                {
+                    localtions.Add(
+                       new Evento
+                       {
+                           NomeEvento = menu.Descendants("span").FirstOrDefault().GetAttributeValue("content", "").Trim(),
+
+                           Data = menu.Descendants("span").FirstOrDefault(node => node.GetAttributeValue("property", "") == "dc:date dc:created").Attributes["content"].Value,
+                           
+                           Descrizione = menu.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("class", "") == "field-item even").InnerText.Trim(), //field-item even
+                           
+                           DescrizioneHTML = menu.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("class", "") == "field-item even").InnerHtml.Trim(), //field-item even
+                           
+                           id = menu.Attributes["about"].Value
+
+
+                       });
+                    break;
+                }
+
+                return localtions;
+            }
+            catch (Exception ex)
+            {
+                return localtions;
+            }
+
+        }
+
+        public static async Task<Previsione> Previsioni(TipoPrevisione tipoPrevisione)
+        {
+            string urloggi = "http://www.meteoam.it/bollettini/previt";
+            string urlDomani = "http://www.meteoam.it/bollettini/mediotermine/1";
+            string urlCinque = "http://www.meteoam.it/bollettini/mediotermine/5";
+
+            Previsione prev = new Previsione();
+            string url = string.Empty;
+
+            try
+            {
+                switch (tipoPrevisione)
+                {
+                    case TipoPrevisione.Oggi:
+                        url = urloggi;
+                        break;
+                    case TipoPrevisione.Domani:
+                        url = urlDomani;
+                        break;
+                    case TipoPrevisione.CinqueGiorni:
+                        url = urlCinque;
+                        break;
+                    default:
+                        url = urloggi;
+                        break;
+                }
+
+
+
+                HttpClient client = new HttpClient();
+                client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
+
+                var response = await client.GetAsync(new Uri(url));
+
+                var dataHtml = await response.Content.ReadAsStringAsync();
+
+                var doc = new HtmlDocument();
+                doc.LoadHtml(dataHtml);
+
+                var sections = doc.DocumentNode.Descendants("section").Where(node => node.Id == "block-system-main");
+
+
+                var content = sections.FirstOrDefault();
+                if (content == null)
+                {
+                    return prev;
+                }
+
+                prev.Descrizione = content.InnerText.Trim();
+
+                prev.DescrizioneHTML = content.InnerHtml.Trim();
+
+            }
+            catch (Exception ex)
+            {
+
+            }
+
+            return prev;
+        }
+    }
+}
