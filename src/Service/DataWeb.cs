@@ -97,13 +97,12 @@ namespace AllertaMeteo.Service
         {
 
             List<Evento> localtions = new List<Evento>();
+            HttpClient client = new HttpClient();
+            client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
+
+            var response = await client.GetAsync(new Uri(url));
             try
             {
-                HttpClient client = new HttpClient();
-                client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
-
-                var response = await client.GetAsync(new Uri(url));
-
                 var dataHtml = await response.Content.ReadAsStringAsync();
 
                 var doc = new HtmlDocument();

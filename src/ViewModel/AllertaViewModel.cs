@@ -164,6 +164,7 @@ namespace AllertaMeteo.ViewModel
             }
             oressSelectedIndex = Impostazioni.Intervallo;
             ContattaCommand = new Command(()=>Contatta());
+            SaveSettingCommand = new Command((object parameter) => SaveSetting((bool)parameter));
             Title = "Allerta Meteo";
             PrevisioniOggi = new Previsione();
             PrevisioniDomani = new Previsione();
@@ -188,7 +189,7 @@ namespace AllertaMeteo.ViewModel
                     return;
                 }
                 string payload = HtmlToText.ConvertHtml(parameter.ToString());
-                if (string.IsNullOrEmpty(parameter.ToString()))
+                if (string.IsNullOrEmpty(payload))
                 {
                     return;
                 }
@@ -311,9 +312,9 @@ namespace AllertaMeteo.ViewModel
             IsBusy = true;
             try
             {
-                Avvisi.Clear();
-
                 List<Evento> avvisi = await DataWeb.GetNews();
+
+                Avvisi.Clear();
 
                 var jsonData = JsonConvert.SerializeObject(avvisi);
 

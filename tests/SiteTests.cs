@@ -1,0 +1,156 @@
+using AllertaMeteo.Helpers;
+using AllertaMeteo.Model;
+using AllertaMeteo.Pages;
+using AllertaMeteo.ViewModel;
+using Phone;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using Web;
+using Xamarin.Forms;
+using Xunit;
+
+namespace AllertaMeteo.Tests
+{
+    public class SiteTests
+    {
+        const string Date = "2026-12-18T09:00:00+01:00";
+
+        static void Forecasts()
+        {
+            TestPhone.Page("bollettini/previt", "<section id=\"block-system-main\"><p>Sereno</p></section>");
+            TestPhone.Page("bollettini/mediotermine/1", "<section id=\"block-system-main\"><p>Piogge</p></section>");
+            TestPhone.Page("bollettini/mediotermine/5", "<section id=\"block-system-main\"><p>Freddo</p></section>");
+        }
+
+        static void Download(AllertaViewModel viewModel)
+        {
+            viewModel.DownloadAvvisi();
+            TestPhone.WaitFor(() => !viewModel.IsBusy);
+        }
+
+        [Fact]
+        public void DownloadsAlertAndForecastsIntoTheCache()
+        {
+            var viewModel = TestPhone.ViewModel;
+            TestPhone.Page("avviso_meteorologico_nazionale", TestPhone.Alert("Temporali forti", Date, "/avviso/temporali", "Rovesci"));
+            Forecasts();
+            Settings.Instance.UltimoAggiornamento = string.Empty;
+            Download(viewModel);
+
+            Assert.Same(Assert.Single(viewModel.Avvisi), viewModel.Avviso);
+            Assert.Equal("Temporali forti", viewModel.Avviso.NomeEvento);
+            Assert.Equal("temporali.png", viewModel.ImageSource);
+            Assert.False(viewModel.IsVisibile);
+            Assert.Equal(new[] { "<p>Sereno</p>", "<p>Piogge</p>", "<p>Freddo</p>" },
+                new[] { viewModel.PrevisioniOggi, viewModel.PrevisioniDomani, viewModel.PrevisioniCinque }.Select(p => p.DescrizioneHTML));
+            Assert.Equal("<p>Freddo</p>", Settings.Instance.PrevisioniCinque);
+            Assert.Contains("Temporali forti", Settings.Instance.AvvisiMeteo);
+            Assert.NotEmpty(viewModel.UltimoAggiornamento);
+
+            TestPhone.Page("avviso_meteorologico_nazionale", "<div></div>");
+            Download(viewModel);
+            Assert.Empty(viewModel.Avvisi);
+            Assert.Null(viewModel.Avviso);
+            Assert.Equal(string.Empty, viewModel.ImageSource);
+            Assert.True(viewModel.IsVisibile);
+        }
+
+        [Fact]
+        public void RestartWithTheSiteDownShowsTheCache()
+        {
+            TestPhone.Page("avviso_meteorologico_nazionale", TestPhone.Alert("Neve in collina", Date, "/avviso/neve", "Nevicate"));
+            Forecasts();
+            Download(TestPhone.ViewModel);
+
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            HttpClient.DefaultProxy = new WebProxy("http://" + closed.LocalEndpoint);
+            closed.Stop();
+            try
+            {
+                TestPhone.ClearPrinted();
+                var restarted = new MainPage();
+                restarted.SendAppearing();
+                var viewModel = (AllertaViewModel)restarted.BindingContext;
+                TestPhone.WaitFor(() => !viewModel.IsBusy);
+
+                Assert.Equal("Neve in collina", Assert.Single(viewModel.Avvisi).NomeEvento);
+                Assert.Equal("neve.png", viewModel.ImageSource);
+                Assert.Equal("<p>Freddo</p>", viewModel.PrevisioniCinque.DescrizioneHTML);
+                Assert.Contains("[alert] Ops Allerta Meteo: Errore in DownloadAvvisi", TestPhone.Printed);
+                Host.Input("2");
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = new WebProxy(TestPhone.SiteUrl);
+            }
+        }
+
+        [Fact]
+        public async Task TappedAlertOpensItsDetailUntilBack()
+        {
+            TestPhone.Page("avviso/caldo", "<span property=\"dc:title\" content=\"Caldo intenso\"></span><div typeof=\"sioc:Item foaf:Document\">" +
+                $"<span property=\"dc:date dc:created\" content=\"{Date}\"></span><div property=\"content:encoded\"><p>Temperature sopra la media</p></div></div>");
+            var viewModel = TestPhone.ViewModel;
+            viewModel.LoadDettail("/avviso/caldo");
+            TestPhone.WaitFor(() => !viewModel.IsBusy);
+
+            INavigation navigation = TestPhone.App.MainPage.Navigation;
+            var page = Assert.IsType<Dettaglio>(navigation.ModalStack.Last());
+            var labels = ((StackLayout)((ScrollView)page.Content).Content).Children.Cast<Label>().Select(label => label.Text);
+            Assert.Equal(new[] { "Caldo intenso", new Evento { Data = Date }.DataIta, "Temperature sopra la media" }, labels);
+            Assert.False(page.IsBusy);
+
+            await navigation.PopModalAsync();
+            Assert.Empty(navigation.ModalStack);
+        }
+
+        [Fact]
+        public void NotificationsOnSignUpAndStartTheService()
+        {
+            TestPhone.Page("avviso_meteorologico_nazionale", TestPhone.Alert("Vento forte", "2026-12-18T10:00:00+01:00", "/avviso/vento", "Raffiche"));
+            Settings.Instance.AvvisiMeteo = string.Empty;
+            TestPhone.ClearPrinted();
+            var viewModel = TestPhone.ViewModel;
+            viewModel.Impostazioni.Email = "mario.rossi@example.com";
+            viewModel.SaveSettingCommand.Execute(true);
+
+            TestPhone.WaitFor(() => Server.SignedUp.Contains("mario.rossi@example.com") && TestPhone.Printed.Contains("] Vento forte - "));
+            Assert.Contains("[alert] Allerta Meteo: Notifiche attive.", TestPhone.Printed);
+            Assert.True(Settings.Instance.AttivaAvvisi);
+        }
+
+        [Fact]
+        public void NotificationsNeedAValidEmail()
+        {
+            var viewModel = TestPhone.ViewModel;
+            foreach (string email in new[] { string.Empty, "mario.rossi@@example.com" })
+            {
+                TestPhone.ClearPrinted();
+                viewModel.Impostazioni.Email = email;
+                viewModel.SaveSetting(true);
+                Assert.Equal("[alert] Allerta Meteo: Inserisci una mail valida per attivare le notifiche.\n", TestPhone.Printed);
+            }
+        }
+
+        [Fact]
+        public void NotificationsOffRemoveTheSignUp()
+        {
+            var viewModel = TestPhone.ViewModel;
+            viewModel.Impostazioni.Email = "anna.bianchi@example.com";
+            lock (Server.SignedUp)
+            {
+                Server.SignedUp.Add("anna.bianchi@example.com");
+            }
+            TestPhone.ClearPrinted();
+            viewModel.SaveSetting(false);
+
+            TestPhone.WaitFor(() => !Server.SignedUp.Contains("anna.bianchi@example.com"));
+            Assert.Contains("[alert] Allerta Meteo: Notifiche disattivate.", TestPhone.Printed);
+            Assert.False(Settings.Instance.AttivaAvvisi);
+        }
+    }
+}
