@@ -2,11 +2,12 @@ using AllertaMeteo.Helpers;
 using AllertaMeteo.Model;
 using AllertaMeteo.Pages;
 using AllertaMeteo.ViewModel;
-using Phone;
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
 using Web;
 using Xamarin.Forms;
@@ -58,35 +59,39 @@ namespace AllertaMeteo.Tests
             Assert.True(viewModel.IsVisibile);
         }
 
+        static string RunPhone(string dataHome, string proxy, string input)
+        {
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Phone.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["XDG_DATA_HOME"] = dataHome;
+            start.Environment["http_proxy"] = proxy;
+            using (var phone = Process.Start(start))
+            {
+                phone.StandardInput.Write(input + "quit\n");
+                string printed = phone.StandardOutput.ReadToEnd();
+                phone.WaitForExit();
+                return printed;
+            }
+        }
+
         [Fact]
-        public void RestartWithTheSiteDownShowsTheCache()
+        public void RestartWithTheSiteDownKeepsCacheAndSettings()
         {
             TestPhone.Page("avviso_meteorologico_nazionale", TestPhone.Alert("Neve in collina", Date, "/avviso/neve", "Nevicate"));
             Forecasts();
-            Download(TestPhone.ViewModel);
+            string dataHome = Directory.CreateTempSubdirectory().FullName;
+            RunPhone(dataHome, TestPhone.SiteUrl, "text 15 mario.rossi@example.com\ntoggle 19\nset 23 22\n");
 
             var closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
-            HttpClient.DefaultProxy = new WebProxy("http://" + closed.LocalEndpoint);
             closed.Stop();
-            try
-            {
-                TestPhone.ClearPrinted();
-                var restarted = new MainPage();
-                restarted.SendAppearing();
-                var viewModel = (AllertaViewModel)restarted.BindingContext;
-                TestPhone.WaitFor(() => !viewModel.IsBusy);
-
-                Assert.Equal("Neve in collina", Assert.Single(viewModel.Avvisi).NomeEvento);
-                Assert.Equal("neve.png", viewModel.ImageSource);
-                Assert.Equal("<p>Freddo</p>", viewModel.PrevisioniCinque.DescrizioneHTML);
-                Assert.Contains("[alert] Ops Allerta Meteo: Errore in DownloadAvvisi", TestPhone.Printed);
-                Host.Input("2");
-            }
-            finally
-            {
-                HttpClient.DefaultProxy = new WebProxy(TestPhone.SiteUrl);
-            }
+            string restarted = RunPhone(dataHome, "http://" + closed.LocalEndpoint, "2\n");
+            Assert.Contains("[alert] Ops Allerta Meteo: Errore in DownloadAvvisi", restarted);
+            Assert.Contains("1. > Neve in collina", restarted);
+            Assert.Contains("2. image neve.png", restarted);
+            Assert.Contains("14. Freddo", restarted);
+            Assert.Contains("15. Email: mario.rossi@example.com", restarted);
+            Assert.Contains("19. (on)", restarted);
+            Assert.Contains("23. <22>", restarted);
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace Phone
 
         public static App Start()
         {
-            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("it-IT");
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("it-IT"); // the phone's language
             Device.PlatformServices = platform;
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(platform);
             DependencyService.RegisterSingleton<IToast>(platform);

@@ -14,6 +14,7 @@ namespace Phone
 {
     class ServiceTask : IServiceTask
     {
+        // Each start numbers its run of checks; a pending check of an earlier run ends there.
         static int started;
         int running;
 
