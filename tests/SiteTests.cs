@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Web;
 using Xamarin.Forms;
 using Xunit;
@@ -59,32 +60,43 @@ namespace AllertaMeteo.Tests
             Assert.True(viewModel.IsVisibile);
         }
 
-        static string RunPhone(string dataHome, string proxy, string input)
+        // Types each input, then reads what the phone prints up to a line holding the awaited text.
+        static string RunPhone(string dataHome, string proxy, params (string input, string awaited)[] steps)
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Phone.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
             start.Environment["XDG_DATA_HOME"] = dataHome;
             start.Environment["http_proxy"] = proxy;
             using (var phone = Process.Start(start))
             {
-                phone.StandardInput.Write(input + "quit\n");
-                string printed = phone.StandardOutput.ReadToEnd();
+                var printed = new StringBuilder();
+                foreach (var (input, awaited) in steps)
+                {
+                    phone.StandardInput.Write(input);
+                    for (string line = string.Empty; !line.Contains(awaited); printed.AppendLine(line))
+                    {
+                        line = phone.StandardOutput.ReadLine() ?? throw new EndOfStreamException(printed.ToString());
+                    }
+                }
+                phone.StandardInput.Write("quit\n");
+                printed.Append(phone.StandardOutput.ReadToEnd());
                 phone.WaitForExit();
-                return printed;
+                return printed.ToString();
             }
         }
 
         [Fact]
-        public void RestartWithTheSiteDownKeepsCacheAndSettings()
+        public void RestartWithTheSiteDownKeepsCacheAndSettingsAndShowsSignUpErrors()
         {
             TestPhone.Page("avviso_meteorologico_nazionale", TestPhone.Alert("Neve in collina", Date, "/avviso/neve", "Nevicate"));
             Forecasts();
             string dataHome = Directory.CreateTempSubdirectory().FullName;
-            RunPhone(dataHome, TestPhone.SiteUrl, "text 15 mario.rossi@example.com\ntoggle 19\nset 23 22\n");
+            RunPhone(dataHome, TestPhone.SiteUrl, ("text 15 mario.rossi@example.com\ntoggle 19\nset 23 22\n", string.Empty));
 
             var closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
             closed.Stop();
-            string restarted = RunPhone(dataHome, "http://" + closed.LocalEndpoint, "2\n");
+            const string ErrorShown = "[alert] 1 = Invia errore";
+            string restarted = RunPhone(dataHome, "http://" + closed.LocalEndpoint, (string.Empty, ErrorShown), ("2\ntap 24\n", ErrorShown), ("2\ntap 25\n", ErrorShown));
             Assert.Contains("[alert] Ops Allerta Meteo: Errore in DownloadAvvisi", restarted);
             Assert.Contains("1. > Neve in collina", restarted);
             Assert.Contains("2. image neve.png", restarted);
@@ -92,6 +104,8 @@ namespace AllertaMeteo.Tests
             Assert.Contains("15. Email: mario.rossi@example.com", restarted);
             Assert.Contains("19. (on)", restarted);
             Assert.Contains("23. <22>", restarted);
+            Assert.Contains("[alert] Ops Allerta Meteo: Errore in UpdateData", restarted);
+            Assert.Contains("[alert] Ops Allerta Meteo: Errore in RemoveData", restarted);
         }
 
         [Fact]

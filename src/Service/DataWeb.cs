@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using AllertaMeteo.Helpers;
 using AllertaMeteo.Model;
 using HtmlAgilityPack;
+using Xamarin.Forms;
 
 namespace AllertaMeteo.Service
 {
@@ -18,22 +19,48 @@ namespace AllertaMeteo.Service
         static string UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; WOW64; Trident/6.0)";
         public static async void UpdateData()
         {
-            HttpClient httpClient = new HttpClient();
-            HttpContent content = new StringContent("NomeApp=Allerta Meteo&email=" + Uri.EscapeDataString(Settings.Instance.Email ?? string.Empty), Encoding.UTF8);
-            content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
-            var url = "http://notify-service.example/AddApp.aspx";
-            HttpResponseMessage response = await httpClient.PostAsync(url, content);
-            var responseString = await response.Content.ReadAsStringAsync();
+            try
+            {
+                HttpClient httpClient = new HttpClient();
+                HttpContent content = new StringContent("NomeApp=Allerta Meteo&email=" + Uri.EscapeDataString(Settings.Instance.Email ?? string.Empty), Encoding.UTF8);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+                var url = "http://notify-service.example/AddApp.aspx";
+                HttpResponseMessage response = await httpClient.PostAsync(url, content);
+                var responseString = await response.Content.ReadAsStringAsync();
+            }
+            catch (Exception ex)
+            {
+                MessagingCenter.Send<MessagingCenterAlert>(new MessagingCenterAlert
+                {
+                    Title = "Ops Allerta Meteo",
+                    Message = "Errore in UpdateData",
+                    MessageError = $"{ex.Message + ex.StackTrace}",
+                    Cancel = "OK"
+                }, "errore");
+            }
         }
 
         public static async void RemoveData()
         {
-            HttpClient httpClient = new HttpClient();
-            HttpContent content = new StringContent("remove=1&email=" + Uri.EscapeDataString(Settings.Instance.Email ?? string.Empty), Encoding.UTF8);
-            content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
-            var url = "http://notify-service.example/AddApp.aspx";
-            HttpResponseMessage response = await httpClient.PostAsync(url, content);
-            var responseString = await response.Content.ReadAsStringAsync();
+            try
+            {
+                HttpClient httpClient = new HttpClient();
+                HttpContent content = new StringContent("remove=1&email=" + Uri.EscapeDataString(Settings.Instance.Email ?? string.Empty), Encoding.UTF8);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+                var url = "http://notify-service.example/AddApp.aspx";
+                HttpResponseMessage response = await httpClient.PostAsync(url, content);
+                var responseString = await response.Content.ReadAsStringAsync();
+            }
+            catch (Exception ex)
+            {
+                MessagingCenter.Send<MessagingCenterAlert>(new MessagingCenterAlert
+                {
+                    Title = "Ops Allerta Meteo",
+                    Message = "Errore in RemoveData",
+                    MessageError = $"{ex.Message + ex.StackTrace}",
+                    Cancel = "OK"
+                }, "errore");
+            }
         }
 
         public static async Task<Evento> GetAvviso(string id)
@@ -46,7 +73,7 @@ namespace AllertaMeteo.Service
             try
             {
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
 
                 var response = await client.GetAsync(new Uri("http://www.meteoam.it" + id));
@@ -97,7 +124,7 @@ namespace AllertaMeteo.Service
         {
 
             List<Evento> localtions = new List<Evento>();
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
 
             var response = await client.GetAsync(new Uri(url));
@@ -171,7 +198,7 @@ namespace AllertaMeteo.Service
 
 
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
 
                 var response = await client.GetAsync(new Uri(url));

@@ -499,7 +499,8 @@ namespace AllertaMeteo.ViewModel
             finally
             {
                 IsBusy = false;
-                modalPage.IsBusy = false;
+                if (modalPage != null)
+                    modalPage.IsBusy = false;
             }
         }
         public string GetVersion

@@ -50,8 +50,8 @@ namespace Phone
                     alert.SetResult(false);
                     return;
                 }
-                Console.WriteLine($"[alert] 1 = {alert.Accept}, 2 = {alert.Cancel}");
                 alerts.Enqueue(alert);
+                Console.WriteLine($"[alert] 1 = {alert.Accept}, 2 = {alert.Cancel}");
             });
 
             app = new App();
