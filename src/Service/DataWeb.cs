@@ -26,7 +26,7 @@ namespace AllertaMeteo.Service
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
                 var url = "http://notify-service.example/AddApp.aspx";
                 HttpResponseMessage response = await httpClient.PostAsync(url, content);
-                var responseString = await response.Content.ReadAsStringAsync();
+                await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
             {
@@ -49,7 +49,7 @@ namespace AllertaMeteo.Service
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
                 var url = "http://notify-service.example/AddApp.aspx";
                 HttpResponseMessage response = await httpClient.PostAsync(url, content);
-                var responseString = await response.Content.ReadAsStringAsync();
+                await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
             {
@@ -65,10 +65,10 @@ namespace AllertaMeteo.Service
 
         public static async Task<Evento> GetAvviso(string id)
         {
-            Evento local = new Evento();
+            Evento avviso = new Evento();
             if (id == "0")
             {
-                return local;
+                return avviso;
             }
             try
             {
@@ -88,7 +88,7 @@ namespace AllertaMeteo.Service
 
                 if (content == null)
                 {
-                    return local;
+                    return avviso;
                 }
 
                 try
@@ -96,25 +96,25 @@ namespace AllertaMeteo.Service
                     var title = doc.DocumentNode.Descendants("span")
                                  .FirstOrDefault(node => node.GetAttributeValue("property", "") == "dc:title");
 
-                    local.NomeEvento = title.Attributes["content"].Value;
+                    avviso.NomeEvento = title.Attributes["content"].Value;
                 }
                 catch (Exception)
                 {
 
                 }
 
-                local.Data = content.Descendants("span").FirstOrDefault(node => node.GetAttributeValue("property", "") == "dc:date dc:created").Attributes["content"].Value;
+                avviso.Data = content.Descendants("span").FirstOrDefault(node => node.GetAttributeValue("property", "") == "dc:date dc:created").Attributes["content"].Value;
 
-                local.Descrizione = content.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("property", "") == "content:encoded").InnerText.Trim();
+                avviso.Descrizione = content.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("property", "") == "content:encoded").InnerText.Trim();
 
-                local.DescrizioneHTML = content.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("property", "") == "content:encoded").InnerHtml.Trim();
+                avviso.DescrizioneHTML = content.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("property", "") == "content:encoded").InnerHtml.Trim();
 
-                local.id = id;
-                return local;
+                avviso.id = id;
+                return avviso;
             }
             catch (Exception ex)
             {
-                return local;
+                return avviso;
             }
         }
 
@@ -123,7 +123,7 @@ namespace AllertaMeteo.Service
         public static async Task<List<Evento>> GetNews()
         {
 
-            List<Evento> localtions = new List<Evento>();
+            List<Evento> avvisi = new List<Evento>();
             using HttpClient client = new HttpClient();
             client.DefaultRequestHeaders.Add("User-Agent", UserAgent);
 
@@ -134,44 +134,44 @@ namespace AllertaMeteo.Service
 
                 var doc = new HtmlDocument();
                 doc.LoadHtml(dataHtml);
-                var menus = doc.DocumentNode.Descendants("div")
+                var items = doc.DocumentNode.Descendants("div")
                                    .Where(node => node.GetAttributeValue("typeof", "") == "sioc:Item foaf:Document");
 
-                if (menus == null)
-                    return localtions;
+                if (items == null)
+                    return avvisi;
 
-                foreach (var menu in menus)
+                foreach (var item in items)
                 {
-                    localtions.Add(
+                    avvisi.Add(
                        new Evento
                        {
-                           NomeEvento = menu.Descendants("span").FirstOrDefault().GetAttributeValue("content", "").Trim(),
+                           NomeEvento = item.Descendants("span").FirstOrDefault().GetAttributeValue("content", "").Trim(),
 
-                           Data = menu.Descendants("span").FirstOrDefault(node => node.GetAttributeValue("property", "") == "dc:date dc:created").Attributes["content"].Value,
+                           Data = item.Descendants("span").FirstOrDefault(node => node.GetAttributeValue("property", "") == "dc:date dc:created").Attributes["content"].Value,
                            
-                           Descrizione = menu.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("class", "") == "field-item even").InnerText.Trim(), //field-item even
+                           Descrizione = item.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("class", "") == "field-item even").InnerText.Trim(), //field-item even
                            
-                           DescrizioneHTML = menu.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("class", "") == "field-item even").InnerHtml.Trim(), //field-item even
+                           DescrizioneHTML = item.Descendants("div").FirstOrDefault(node => node.GetAttributeValue("class", "") == "field-item even").InnerHtml.Trim(), //field-item even
                            
-                           id = menu.Attributes["about"].Value
+                           id = item.Attributes["about"].Value
 
 
                        });
                     break;
                 }
 
-                return localtions;
+                return avvisi;
             }
             catch (Exception ex)
             {
-                return localtions;
+                return avvisi;
             }
 
         }
 
         public static async Task<Previsione> Previsioni(TipoPrevisione tipoPrevisione)
         {
-            string urloggi = "http://www.meteoam.it/bollettini/previt";
+            string urlOggi = "http://www.meteoam.it/bollettini/previt";
             string urlDomani = "http://www.meteoam.it/bollettini/mediotermine/1";
             string urlCinque = "http://www.meteoam.it/bollettini/mediotermine/5";
 
@@ -183,7 +183,7 @@ namespace AllertaMeteo.Service
                 switch (tipoPrevisione)
                 {
                     case TipoPrevisione.Oggi:
-                        url = urloggi;
+                        url = urlOggi;
                         break;
                     case TipoPrevisione.Domani:
                         url = urlDomani;
@@ -192,7 +192,7 @@ namespace AllertaMeteo.Service
                         url = urlCinque;
                         break;
                     default:
-                        url = urloggi;
+                        url = urlOggi;
                         break;
                 }
 
