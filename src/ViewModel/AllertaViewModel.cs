@@ -126,23 +126,23 @@ namespace AllertaMeteo.ViewModel
 
         public Settings Impostazioni { get; set; }
 
-        List<string> countries = new List<string>() { "Italia","Valle d'Aosta","Piemonte", "Liguria", "Lombardia",
+        List<string> regioni = new List<string>() { "Italia","Valle d'Aosta","Piemonte", "Liguria", "Lombardia",
             "Trentino Alto Adige","Veneto","Friuli Venezia Giulia", "Emilia Romagna", "Toscana", "Marche","Umbria",
             "Lazio","Abruzzo","Molise","Campania","Basilicata","Puglia","Calabria","Sicilia","Sardegna" };
-        public List<string> Countries
+        public List<string> Regioni
         {
             get
             {
-                return countries;
+                return regioni;
             }
         }
 
-        List<string> ores = new List<string>() { "ogni 2 ore", "ogni 4 ore", "ogni 6 ore", "ogni 8 ore", "ogni 10 ore", "Alle 7:00 - 14:00 - 19:00 " };
-        public List<string> Ores
+        List<string> intervalli = new List<string>() { "ogni 2 ore", "ogni 4 ore", "ogni 6 ore", "ogni 8 ore", "ogni 10 ore", "Alle 7:00 - 14:00 - 19:00 " };
+        public List<string> Intervalli
         {
             get
             {
-                return ores;
+                return intervalli;
             }
         }
         public ICommand SaveSettingCommand { get; }
@@ -155,14 +155,14 @@ namespace AllertaMeteo.ViewModel
             Avvisi = new ObservableCollection<Evento>();
             Impostazioni = Settings.Instance;
 
-            for (int i = 0; i < countries.Count; i++)
+            for (int i = 0; i < regioni.Count; i++)
             {
-                if (countries[i] == Impostazioni.Regione)
+                if (regioni[i] == Impostazioni.Regione)
                 {
-                    countriesSelectedIndex = i;
+                    regioniSelectedIndex = i;
                 }
             }
-            oressSelectedIndex = Impostazioni.Intervallo;
+            intervalliSelectedIndex = Impostazioni.Intervallo;
             ContattaCommand = new Command(()=>Contatta());
             SaveSettingCommand = new Command((object parameter) => SaveSetting((bool)parameter));
             Title = "Allerta Meteo";
@@ -254,8 +254,8 @@ namespace AllertaMeteo.ViewModel
                     }
 
 
-                    Impostazioni.Intervallo = oressSelectedIndex;
-                    Impostazioni.Regione = Countries[countriesSelectedIndex];
+                    Impostazioni.Intervallo = intervalliSelectedIndex;
+                    Impostazioni.Regione = Regioni[regioniSelectedIndex];
                     DataWeb.UpdateData();
 
                     DependencyService.Get<IServiceTask>().StartService();
@@ -271,8 +271,8 @@ namespace AllertaMeteo.ViewModel
                 }
                 else
                 {
-                    Impostazioni.Intervallo = oressSelectedIndex;
-                    Impostazioni.Regione = Countries[countriesSelectedIndex];
+                    Impostazioni.Intervallo = intervalliSelectedIndex;
+                    Impostazioni.Regione = Regioni[regioniSelectedIndex];
                     DataWeb.RemoveData();
                     DependencyService.Get<IServiceTask>().StopService();
 
@@ -436,38 +436,38 @@ namespace AllertaMeteo.ViewModel
             }
         }
 
-        int countriesSelectedIndex = 0;
+        int regioniSelectedIndex = 0;
 
-        public int CountriesSelectedIndex
+        public int RegioniSelectedIndex
         {
             get
             {
-                return countriesSelectedIndex;
+                return regioniSelectedIndex;
             }
             set
             {
-                if (countriesSelectedIndex != value)
+                if (regioniSelectedIndex != value)
                 {
-                    countriesSelectedIndex = value;
-                    OnPropertyChanged("CountriesSelectedIndex");
+                    regioniSelectedIndex = value;
+                    OnPropertyChanged("RegioniSelectedIndex");
                 }
             }
         }
 
-        int oressSelectedIndex = 0;
+        int intervalliSelectedIndex = 0;
 
-        public int OresSelectedIndex
+        public int IntervalliSelectedIndex
         {
             get
             {
-                return oressSelectedIndex;
+                return intervalliSelectedIndex;
             }
             set
             {
-                if (oressSelectedIndex != value)
+                if (intervalliSelectedIndex != value)
                 {
-                    oressSelectedIndex = value;
-                    OnPropertyChanged("OresSelectedIndex");
+                    intervalliSelectedIndex = value;
+                    OnPropertyChanged("IntervalliSelectedIndex");
                 }
             }
         }

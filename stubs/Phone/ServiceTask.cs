@@ -59,7 +59,7 @@ namespace Phone
             });
         }
 
-        // Settings.Intervallo indexes AllertaViewModel.Ores: every 2, 4, 6, 8 or 10 hours, else at 7:00, 14:00 and 19:00.
+        // Settings.Intervallo indexes AllertaViewModel.Intervalli: every 2, 4, 6, 8 or 10 hours, else at 7:00, 14:00 and 19:00.
         static TimeSpan NextCheck(DateTime now)
         {
             int intervallo = Settings.Instance.Intervallo;
